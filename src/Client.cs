@@ -13,6 +13,8 @@ public class Client : MonoBehaviour
 
     public static bool isConnect;
 
+    public string serverAddress = Const.server_ipAdress;
+    public int serverPort = Const.server_port;
 
     // Start is called before the first frame update
     private void Start()
@@ -22,7 +24,7 @@ public class Client : MonoBehaviour
             DontDestroyOnLoad(this.gameObject);
             taskpool = new Queue<JsonData>();
             isSignin = false;
-            client = new TcpClient("203.0.113.10", 8011);
+            client = new TcpClient(serverAddress, serverPort);
             recvThread = new Thread(new ThreadStart(MainReceive));
             isConnect = client.Connect();
             if (isConnect)

@@ -34,7 +34,6 @@ public class Siderbar : MonoBehaviour {
         }
         if (f != null) {
             foreach (string key in f.Keys) {
-                Const.Setname(int.Parse(key), f[key].ToString());
                 AddFriendItem(int.Parse(key), f[key].ToString());
             }
         }
@@ -80,6 +79,7 @@ public class Siderbar : MonoBehaviour {
         newMessage.uname.text = name;
         newMessage.isRoom = false;
         friends[newMessage.id] = newMessage;
+        Const.Setname(id, name);
         JsonData log = Const.GetFriendChatLogByID(newMessage.id);
         if (log.Count > 0) {
             string text = log[log.Count - 1].ToString();
