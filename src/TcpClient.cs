@@ -58,7 +58,7 @@ public class TcpClient {
                         alreadyRecv += received;
                     }
                 }
-                catch (SocketException) {
+                catch (Exception e) when (e is SocketException || e is ObjectDisposedException) {
                     break;
                 }
                 MonoBehaviour.print("total len: " + size.ToString() + " already recv len: " + alreadyRecv.ToString());

@@ -63,7 +63,7 @@ public class ChatServer {
                 new Thread(() => Serve(socket)) { IsBackground = true }.Start();
             }
         }
-        catch (SocketException) {
+        catch (Exception e) when (e is SocketException || e is InvalidOperationException) { // stopped
         }
     }
 
