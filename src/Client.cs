@@ -80,6 +80,9 @@ public class Client : MonoBehaviour
             case Const.Act.ACT_ACKADDFA:
                 AckAddFriendA(ref json);
                 break;
+            case Const.Act.ACT_ADDR:
+                AddRoom(ref json);
+                break;
             default:
                 break;
         }
@@ -167,6 +170,15 @@ public class Client : MonoBehaviour
         print("AddFriendB");
         userData["friList"][json["id"].ToString()] = json["name"].ToString();
         Siderbar.self.AddFriendItem((int) json["id"], json["name"].ToString());
+    }
+
+    private void AddRoom(ref JsonData json)
+    {
+        int id = (int) json["id"];
+        userData["roomList"][id.ToString()] = json["name"].ToString();
+        if (!Siderbar.self.rooms.ContainsKey(id))
+            Siderbar.self.AddRoomItem(id, json["name"].ToString());
+        Searchbar.self.hint.text = "加入成功";
     }
 
     private void RecvMessageByRoom(ref JsonData json)

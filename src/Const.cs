@@ -15,6 +15,7 @@ public class Const {
         ACT_CHATR,              // 房间聊天
         ACT_GETLOG,
         ACT_SENDLOG,
+        ACT_ADDR,               // 加入房间
     };
 
     public const string server_ipAdress = "203.0.113.10";

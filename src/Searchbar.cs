@@ -40,6 +40,15 @@ public class Searchbar : MonoBehaviour {
     }
 
     public void AddRoom() {
-        
+        if (inputField.text == "") {
+            return;
+        }
+        string data = new JsonData {
+            ["act"] = (int)Const.Act.ACT_ADDR,
+            ["name"] = inputField.text,
+        }.ToJson();
+        Client.WriteMessage(data);
+        resboard.SetActive(true);
+        hint.text = "请求发送中 ..";
     }
 }

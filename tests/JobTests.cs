@@ -194,6 +194,26 @@ public class JobTests : ChatTest {
     }
 
     [Fact]
+    public void JoinedRoomIsListedAndItsMembersChatInIt() {
+        new Peer(port, "alice", "Alice").Close();
+        var bob = new Peer(port, "bob", "Bob");
+        bob.Send(new JsonData { ["act"] = 12, ["name"] = "study" });
+        int room = (int)bob.Read(12)["id"];
+        Enter("alice");
+        Click("Menu/search");
+        Type("Searchbar/inputField", "study");
+        Click("Searchbar/addRoom");
+        Assert.Equal("请求发送中 ..", Label("Searchbar/resboard/hint"));
+        Until(() => Label("Searchbar/resboard/hint") == "加入成功");
+        Click("Siderbar/roomList/roomListContent/message");
+        bob.Send(new JsonData { ["act"] = 9, ["id"] = room, ["text"] = "welcome", ["name"] = "Bob" });
+        Until(() => Bubbles() == "chatLeft Bob: welcome");
+        Click("Menu/exit");
+        SignIn("alice");
+        Until(() => Label("Siderbar/roomList/roomListContent/message/uname") == "study");
+    }
+
+    [Fact]
     public void SignOutReturnsToSigninOnANewConnection() {
         new Peer(port, "alice", "Alice").Close();
         Enter("alice");

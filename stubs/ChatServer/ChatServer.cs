@@ -14,7 +14,7 @@ using LitJson;
 public class ChatServer {
     // The values of the client's Const.Act.
     private const int ACT_SIGNUP = 0, ACT_SIGNIN = 1, ACT_CHATF = 2, ACT_ACKSIGNUP = 3, ACT_ACKSIGNIN = 4, ACT_ADDFA = 5,
-        ACT_ADDFB = 6, ACT_ACKADDFA = 8, ACT_CHATR = 9;
+        ACT_ADDFB = 6, ACT_ACKADDFA = 8, ACT_CHATR = 9, ACT_ADDR = 12;
 
     private class User {
         public int id;
@@ -142,6 +142,13 @@ public class ChatServer {
                 var message = new JsonData { ["act"] = ACT_CHATR, ["id"] = roomId, ["sender"] = sender, ["text"] = json["text"], ["sendtime"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds() };
                 foreach (User member in users.Where(u => u.socket != null && (roomId == 0 || u.rooms.Contains(roomId))))
                     Send(member.socket, message);
+                break;
+            case ACT_ADDR: // joins the room of that name, made when there is none
+                string roomName = (string)json["name"];
+                if (!rooms.Contains(roomName))
+                    rooms.Add(roomName);
+                user.rooms.Add(rooms.IndexOf(roomName) + 1);
+                Send(socket, new JsonData { ["act"] = ACT_ADDR, ["id"] = rooms.IndexOf(roomName) + 1, ["name"] = roomName });
                 break;
         }
         return user;
