@@ -63,7 +63,10 @@ public static class Program {
         }
     }
 
-    public static void Type(GameObject go, string text) => go.GetComponent<TMP_InputField>().text = text;
+    public static void Type(GameObject go, string text) {
+        if (go.GetComponent<TMP_InputField>() is TMP_InputField input)
+            input.text = text;
+    }
 
     // A click on a button that is interactable; a toggle flips and fires.
     public static void Click(GameObject go) {
