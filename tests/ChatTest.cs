@@ -59,10 +59,11 @@ public abstract class ChatTest : IDisposable {
 
     private static bool SigninStarted() => Shown("signinForm") && !Shown("signinForm/alerta");
 
-    // Starts the client and signs in to the chat scene.
-    protected void Enter(string account) {
+    // Starts the client and signs in to the chat scene as alice, signed up when new.
+    protected void Enter() {
+        new Peer(port, "alice", "Alice").Close();
         Start();
-        SignIn(account);
+        SignIn("alice");
         Until(() => !string.IsNullOrEmpty(Label("Menu/uname")));
     }
 

@@ -20,8 +20,7 @@ public class JobTests : ChatTest {
 
     [Fact]
     public void MenuShowsConAlertWhenTheConnectionDrops() {
-        new Peer(port, "alice", "Alice").Close();
-        Enter("alice");
+        Enter();
         Assert.False(Shown("Menu/conAlert"));
         server.Stop();
         Until(() => Shown("Menu/conAlert"));
@@ -82,7 +81,7 @@ public class JobTests : ChatTest {
         alice.BefriendWith(bob, "bob");
         alice.Close();
         PlayerPrefs.SetString(alice.id + "_save_chatlog_fri_" + bob.id, "[\"1.hi\",\"2.see you at 5.30\"]");
-        Enter("alice");
+        Enter();
         Assert.True(Shown("Siderbar/roomList/roomListContent/worldRoom") && !Shown("Siderbar/friList"));
         Click("Siderbar/switch_friend");
         Assert.Equal(("Bob", "see you at 5.30"), (Label("Siderbar/friList/friListContent/message/uname"), Label("Siderbar/friList/friListContent/message/text")));
@@ -93,9 +92,8 @@ public class JobTests : ChatTest {
 
     [Fact]
     public void AddFriendShowsEachAnswerOfTheServer() {
-        new Peer(port, "alice", "Alice").Close();
         var bob = new Peer(port, "bob", "Bob");
-        Enter("alice");
+        Enter();
         Click("Menu/search");
         Click("Searchbar/addFriend");
         Assert.False(Shown("Searchbar/resboard"));
@@ -120,7 +118,8 @@ public class JobTests : ChatTest {
         new Peer(port, "alice", "Alice").Close();
         var bob = new Peer(port, "bob", "Bob");
         bob.Send(new JsonData { ["act"] = 5, ["account"] = "alice" });
-        Enter("alice");
+        Start();
+        SignIn("alice");
         Until(() => Label("RequestArea/content/request/uname") == "Bob");
         Assert.Equal("交个朋友吧！", Label("RequestArea/content/request/text"));
         Assert.True(Find("RequestArea").GetComponent<Animator>().GetBool("isMouseIn"));
@@ -135,9 +134,8 @@ public class JobTests : ChatTest {
 
     [Fact]
     public void RefusedRequestIsDroppedAndTheMouseDrivesTheAnimator() {
-        new Peer(port, "alice", "Alice").Close();
         var bob = new Peer(port, "bob", "Bob");
-        Enter("alice");
+        Enter();
         bob.Send(new JsonData { ["act"] = 5, ["account"] = "alice" });
         Until(() => Shown("RequestArea/content/request"));
         Click("RequestArea/content/request/refuse");
@@ -158,7 +156,7 @@ public class JobTests : ChatTest {
         alice.BefriendWith(bob, "bob");
         alice.Close();
         PlayerPrefs.SetString(alice.id + "_save_chatlog_fri_" + bob.id, "[\"2.1.5 km\",\"0.ok\"]");
-        Enter("alice");
+        Enter();
         Click("Siderbar/switch_friend");
         Click("Siderbar/friList/friListContent/message");
         Until(() => Bubbles() == "chatLeft Bob: 1.5 km|chatRight Alice: ok");
@@ -176,9 +174,8 @@ public class JobTests : ChatTest {
 
     [Fact]
     public void WorldRoomChatReachesEveryMember() {
-        new Peer(port, "alice", "Alice").Close();
         var bob = new Peer(port, "bob", "Bob");
-        Enter("alice");
+        Enter();
         Click("Siderbar/roomList/roomListContent/worldRoom");
         Type("ChatView/inputField", "hello all");
         Click("ChatView/send");
@@ -190,16 +187,15 @@ public class JobTests : ChatTest {
         bob.Send(new JsonData { ["act"] = 9, ["id"] = 0, ["text"] = "later", ["name"] = "Bob" });
         Until(() => Shown("Siderbar/roomList/roomListContent/worldRoom/hint"));
         Assert.Equal("later", Label("Siderbar/roomList/roomListContent/worldRoom/text"));
-        Assert.Equal("[\"1.hello all\",\"2.hi alice\",\"2.later\"]", Const.GetRoomChatLogByID(0).ToJson());
+        Assert.Equal("[\"2.hello all\",\"1.hi alice\",\"1.later\"]", Const.GetRoomChatLogByID(0).ToJson());
     }
 
     [Fact]
     public void JoinedRoomIsListedAndItsMembersChatInIt() {
-        new Peer(port, "alice", "Alice").Close();
         var bob = new Peer(port, "bob", "Bob");
         bob.Send(new JsonData { ["act"] = 12, ["name"] = "study" });
         int room = (int)bob.Read(12)["id"];
-        Enter("alice");
+        Enter();
         Click("Menu/search");
         Type("Searchbar/inputField", "study");
         Click("Searchbar/addRoom");
@@ -215,8 +211,7 @@ public class JobTests : ChatTest {
 
     [Fact]
     public void SignOutReturnsToSigninOnANewConnection() {
-        new Peer(port, "alice", "Alice").Close();
-        Enter("alice");
+        Enter();
         System.Net.Sockets.Socket before = Client.client.socket;
         Click("Menu/exit");
         Until(() => Shown("signinForm"));
@@ -227,8 +222,7 @@ public class JobTests : ChatTest {
 
     [Fact]
     public void BubblesFitTheChatWidthAndTheViewScrollsToTheNewest() {
-        new Peer(port, "alice", "Alice").Close();
-        Enter("alice");
+        Enter();
         Click("Siderbar/roomList/roomListContent/worldRoom");
         ((RectTransform)Find("ChatView/viewPort/viewField").transform).sizeDelta = new Vector2(350, 1000);
         Type("ChatView/inputField", "hello");

@@ -41,9 +41,8 @@ public class RuleTests : ChatTest {
 
     [Fact]
     public void ChatOverTheLimitIsNotSent() {
-        new Peer(port, "alice", "Alice").Close();
         var bob = new Peer(port, "bob", "Bob");
-        Enter("alice");
+        Enter();
         Click("Siderbar/roomList/roomListContent/worldRoom");
         Type("ChatView/inputField", new string('a', 4001));
         Click("ChatView/send");
