@@ -27,7 +27,7 @@ namespace UnityEngine {
 
         // Takes effect at the end of the frame.
         public static void Destroy(Object obj) {
-            Engine.destroying.Add(obj as GameObject ?? ((Component)obj).gameObject);
+            Engine.destroying.Add((GameObject)obj); // the scripts destroy objects only
         }
 
         public static void DontDestroyOnLoad(Object target) {
@@ -42,7 +42,7 @@ namespace UnityEngine {
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
 
-        internal virtual Component CloneTo(GameObject owner) {
+        internal Component CloneTo(GameObject owner) {
             var clone = (Component)MemberwiseClone();
             clone.gameObject = owner;
             return clone;
