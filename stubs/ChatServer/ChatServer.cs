@@ -147,8 +147,9 @@ public class ChatServer {
                 string roomName = (string)json["name"];
                 if (!rooms.Contains(roomName))
                     rooms.Add(roomName);
-                user.rooms.Add(rooms.IndexOf(roomName) + 1);
-                Send(socket, new JsonData { ["act"] = ACT_ADDR, ["id"] = rooms.IndexOf(roomName) + 1, ["name"] = roomName });
+                int joined = rooms.IndexOf(roomName) + 1;
+                user.rooms.Add(joined);
+                Send(socket, new JsonData { ["act"] = ACT_ADDR, ["id"] = joined, ["name"] = roomName });
                 break;
         }
         return user;
@@ -162,19 +163,21 @@ public class ChatServer {
         if (user != null && user.socket == socket)
             user.socket = null;
         account.socket = socket;
-        var friList = new JsonData();
-        friList.SetJsonType(JsonType.Object);
-        foreach (int id in account.friends)
-            friList[id.ToString()] = users[id - 1].name;
-        var roomList = new JsonData();
-        roomList.SetJsonType(JsonType.Object);
-        foreach (int id in account.rooms)
-            roomList[id.ToString()] = rooms[id - 1];
-        Send(socket, new JsonData { ["act"] = ACT_ACKSIGNIN, ["state"] = true, ["id"] = account.id, ["name"] = account.name, ["friList"] = friList, ["roomList"] = roomList });
+        Send(socket, new JsonData { ["act"] = ACT_ACKSIGNIN, ["state"] = true, ["id"] = account.id, ["name"] = account.name,
+            ["friList"] = Names(account.friends, id => users[id - 1].name), ["roomList"] = Names(account.rooms, id => rooms[id - 1]) });
         foreach (JsonData waiting in account.waiting)
             Send(socket, waiting);
         account.waiting.Clear();
         return account;
+    }
+
+    // {"<id>": "<name>", …}
+    private static JsonData Names(IEnumerable<int> ids, Func<int, string> name) {
+        var names = new JsonData();
+        names.SetJsonType(JsonType.Object);
+        foreach (int id in ids)
+            names[id.ToString()] = name(id);
+        return names;
     }
 
     private User Find(string account) => users.FirstOrDefault(u => u.account == account);
