@@ -25,13 +25,14 @@ public class Client : MonoBehaviour
             taskpool = new Queue<JsonData>();
             isSignin = false;
             client = new TcpClient(serverAddress, serverPort);
-            recvThread = new Thread(new ThreadStart(MainReceive));
+            recvThread = new Thread(new ThreadStart(MainReceive)) { IsBackground = true };
             isConnect = client.Connect();
             if (isConnect)
                 recvThread.Start();
         }
         else
         {
+            enabled = false;
             Destroy(this.gameObject);
         }
     }
@@ -42,7 +43,7 @@ public class Client : MonoBehaviour
     {
         if (isConnect && !recvThread.IsAlive)
         {
-            recvThread = new Thread(new ThreadStart(MainReceive));
+            recvThread = new Thread(new ThreadStart(MainReceive)) { IsBackground = true };
             recvThread.Start();
         }
 
@@ -292,7 +293,7 @@ public class Client : MonoBehaviour
 
         int length = System.Net.IPAddress.NetworkToHostOrder(BitConverter.ToInt32(buffer, 0));
         print("len :" + length);
-        if (length == 0 || length >= 65535)
+        if (length == 0 || length > buffer.Length - 12)
         {
             print("len is illegal !");
             return 1;

@@ -73,7 +73,7 @@ public class Signin : MonoBehaviour
             return;
         }
 
-        btn_signin.interactable = true;
+        btn_signin.interactable = !IsInvoking("EnableBtn");
     }
 
     public void OnRegisterClick()

@@ -76,7 +76,7 @@ public class Signup : MonoBehaviour {
             }
         }
         else {
-            btn_signup.interactable = true;
+            btn_signup.interactable = !IsInvoking("EnableBtn");
         }
     }
 

@@ -20,6 +20,7 @@ public class TcpClient {
 
     public bool Connect() {
         try {
+            socket.Close();
             socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             socket.Connect(iPAddress, port);
         }

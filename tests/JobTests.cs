@@ -41,6 +41,7 @@ public class JobTests : ChatTest {
         Until(() => Find("signupForm/btn_signup").GetComponent<Button>().interactable);
         Click("signupForm/btn_signup");
         Until(() => Shown("Alert_Signup"));
+        Assert.False(Find("signupForm/btn_signup").GetComponent<Button>().interactable);
         Click("Alert_Signup/ok");
         Assert.False(Shown("Alert_Signup"));
         Click("signupForm/backSignin");
@@ -53,6 +54,7 @@ public class JobTests : ChatTest {
         Start();
         SignIn("alice", "wrongpass");
         Until(() => Shown("Alert_Singin"));
+        Assert.False(Find("signinForm/btn_signin").GetComponent<Button>().interactable);
         Click("Alert_Singin/ok");
         Assert.False(Shown("Alert_Singin"));
         SignIn("alice");

@@ -61,9 +61,13 @@ namespace UnityEngine {
     }
 
     public class MonoBehaviour : Component {
+        public bool enabled { get; set; } = true;
+
         public void Invoke(string methodName, float time) {
             Engine.invokes.Add((this, methodName, Engine.Now + time));
         }
+
+        public bool IsInvoking(string methodName) => Engine.invokes.Any(i => i.behaviour == this && i.method == methodName);
 
         public static void print(object message) => Debug.Log(message);
 
@@ -307,7 +311,7 @@ namespace UnityEngine {
                 if (b.gameObject.activeInHierarchy && started.Add(b))
                     b.Call("Start");
             foreach (MonoBehaviour b in behaviours)
-                if (b.gameObject.activeInHierarchy && started.Contains(b) && !b.destroyed)
+                if (b.gameObject.activeInHierarchy && started.Contains(b) && b.enabled && !b.destroyed)
                     b.Call("Update");
             foreach (var invoke in invokes.Where(i => i.time <= Now).ToArray()) {
                 invokes.Remove(invoke);
