@@ -124,13 +124,7 @@ public abstract class ChatTest : IDisposable {
             id = (int)Read(4)["id"];
         }
 
-        public void Send(JsonData json) {
-            byte[] body = Encoding.UTF8.GetBytes(json.ToJson());
-            var head = new byte[12];
-            BitConverter.GetBytes(IPAddress.HostToNetworkOrder(body.Length)).CopyTo(head, 0);
-            socket.Send(head);
-            socket.Send(body);
-        }
+        public void Send(JsonData json) => ChatServer.Send(socket, json);
 
         // The next message with this act, skipping others.
         public JsonData Read(int act) {
@@ -144,8 +138,7 @@ public abstract class ChatTest : IDisposable {
 
         private byte[] Receive(int size) {
             var buffer = new byte[size];
-            for (int read = 0; read < size;)
-                read += socket.Receive(buffer, read, size - read, SocketFlags.None);
+            Assert.True(ChatServer.ReadFull(socket, buffer), "the server closed the connection");
             return buffer;
         }
 

@@ -90,7 +90,8 @@ public class ChatServer {
         socket.Close();
     }
 
-    private static bool ReadFull(Socket socket, byte[] buffer) {
+    // Fills the buffer; false when the other side closed first.
+    public static bool ReadFull(Socket socket, byte[] buffer) {
         for (int read = 0, n; read < buffer.Length; read += n)
             if ((n = socket.Receive(buffer, read, buffer.Length - read, SocketFlags.None)) == 0)
                 return false;
@@ -190,7 +191,7 @@ public class ChatServer {
             user.waiting.Add(message);
     }
 
-    private static void Send(Socket socket, JsonData message) {
+    public static void Send(Socket socket, JsonData message) {
         byte[] body = Encoding.UTF8.GetBytes(message.ToJson());
         var frame = new byte[12 + body.Length];
         BitConverter.GetBytes(IPAddress.HostToNetworkOrder(body.Length)).CopyTo(frame, 0);
