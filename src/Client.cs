@@ -215,14 +215,14 @@ public class Client : MonoBehaviour
 
     public static bool WriteMessage(string json)
     {
-        byte[] bytes = new byte[65535];
+        byte[] bytes = new byte[Const.BUFFER_SIZE];
 
         int length = System.Text.Encoding.UTF8.GetByteCount(json);
         print("write : " + length + " bytes");
-        memset(bytes, BitConverter.GetBytes(System.Net.IPAddress.HostToNetworkOrder(length)), 0, 12);
-        memset(bytes, System.Text.Encoding.UTF8.GetBytes(json), 12, length);
+        memset(bytes, BitConverter.GetBytes(System.Net.IPAddress.HostToNetworkOrder(length)), 0, Const.HEAD_SIZE);
+        memset(bytes, System.Text.Encoding.UTF8.GetBytes(json), Const.HEAD_SIZE, length);
 
-        bool b = client.Write(bytes, length + 12);
+        bool b = client.Write(bytes, length + Const.HEAD_SIZE);
 
         if (b == false)
         {
@@ -258,7 +258,7 @@ public class Client : MonoBehaviour
 
     private void MainReceive()
     {
-        byte[] buffer = new byte[65535];
+        byte[] buffer = new byte[Const.BUFFER_SIZE];
         print("do recv");
         while (true)
         {
@@ -282,7 +282,7 @@ public class Client : MonoBehaviour
     {
         int bytesRead;
 
-        bytesRead = client.Read(buffer, 0, 12);
+        bytesRead = client.Read(buffer, 0, Const.HEAD_SIZE);
         if (bytesRead == -1)
         {
             return 1;
@@ -293,14 +293,14 @@ public class Client : MonoBehaviour
 
         int length = System.Net.IPAddress.NetworkToHostOrder(BitConverter.ToInt32(buffer, 0));
         print("len :" + length);
-        if (length == 0 || length > buffer.Length - 12)
+        if (length == 0 || length > buffer.Length - Const.HEAD_SIZE)
         {
             print("len is illegal !");
             return 1;
         }
         printHead(buffer);
 
-        bytesRead = client.Read(buffer, 12, length);
+        bytesRead = client.Read(buffer, Const.HEAD_SIZE, length);
         if (bytesRead == -1)
             return 1;
 
@@ -309,7 +309,7 @@ public class Client : MonoBehaviour
 
         try
         {
-            json = JsonMapper.ToObject(System.Text.Encoding.UTF8.GetString(buffer, 12, length));
+            json = JsonMapper.ToObject(System.Text.Encoding.UTF8.GetString(buffer, Const.HEAD_SIZE, length));
         }
         catch (JsonException)
         {
@@ -326,7 +326,7 @@ public class Client : MonoBehaviour
     private void printHead(byte[] buffer)
     {
         string s = "";
-        for (int i = 0; i < 12; i++)
+        for (int i = 0; i < Const.HEAD_SIZE; i++)
         {
             s += buffer[i] + " ";
         }

@@ -58,5 +58,5 @@ public class ConAlert : MonoBehaviour
         }
     }
 
-    private readonly byte[] beat = new byte[12];
+    private readonly byte[] beat = new byte[Const.HEAD_SIZE];
 }
