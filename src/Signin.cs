@@ -23,11 +23,11 @@ public class Signin : MonoBehaviour
         btn_signin.interactable = false;
         alerta.gameObject.SetActive(false);
         alertb.gameObject.SetActive(false);
-        regex = new Regex("^[`|~|!|@|#|$|%|^|&|*|(|)|_|\\-|=|+|\\||\\\\|/|,|.|?|'| \" |:|;|\\{|\\[|\\]|\\}|<|>|a-zA-Z0-9_]*$");
-        remember.isOn = PlayerPrefs.GetInt("save_remember", 0) > 0;
-        account.text = PlayerPrefs.GetString("save_account", "");
+        regex = new Regex(Const.regex_numLetterSymbol);
+        remember.isOn = PlayerPrefs.GetInt(Const.save_remember, 0) > 0;
+        account.text = PlayerPrefs.GetString(Const.save_account, "");
         if (remember.isOn)
-            password.text = PlayerPrefs.GetString("save_password", "");
+            password.text = PlayerPrefs.GetString(Const.save_password, "");
     }
     private Regex regex;
 
@@ -41,7 +41,7 @@ public class Signin : MonoBehaviour
     private void UpdateUI()
     {
         isLeagal = true;
-        if (account.text.Length * password.text.Length == 0 || account.text.Length > 20 ||
+        if (account.text.Length * password.text.Length == 0 || account.text.Length > Const.ACCOUNT_MAXLEN ||
             !regex.IsMatch(password.text) || !regex.IsMatch(account.text))
         {
             isLeagal = false;
@@ -53,7 +53,7 @@ public class Signin : MonoBehaviour
         {
             btn_signin.interactable = false;
 
-            if (account.text.Length > 20)
+            if (account.text.Length > Const.ACCOUNT_MAXLEN)
             {
                 alerta.text = "账号过长！";
                 alerta.gameObject.SetActive(true);
@@ -90,7 +90,7 @@ public class Signin : MonoBehaviour
         json["password"] = password.text;
         Client.WriteMessage(json.ToJson());
         btn_signin.interactable = false;
-        Invoke("EnableBtn", 3.5f);
+        Invoke("EnableBtn", Const.recvTimeout);
     }
 
     private void EnableBtn()
@@ -105,16 +105,16 @@ public class Signin : MonoBehaviour
 
     public void SigninSuccess()
     {
-        PlayerPrefs.SetString("save_account", account.text);
+        PlayerPrefs.SetString(Const.save_account, account.text);
         if (remember.isOn)
-            PlayerPrefs.SetString("save_password", password.text);
+            PlayerPrefs.SetString(Const.save_password, password.text);
         SceneManager.LoadScene(1);
     }
 
     public void OnRememberChange()
     {
         if (!remember.isOn)
-            PlayerPrefs.SetString("save_password", "");
-        PlayerPrefs.SetInt("save_remember", remember.isOn ? 1 : 0);
+            PlayerPrefs.SetString(Const.save_password, "");
+        PlayerPrefs.SetInt(Const.save_remember, remember.isOn ? 1 : 0);
     }
 }

@@ -26,7 +26,7 @@ public class Signup : MonoBehaviour {
         alerta.gameObject.SetActive(false);
         alertb.gameObject.SetActive(false);
         alertc.gameObject.SetActive(false);
-        regex = new Regex(@"^[`|~|!|@|#|$|%|^|&|*|(|)|_|\-|=|+|\||\\|/|,|.|?|'| "" |:|;|\{|\[|\]|\}|<|>|a-zA-Z0-9_]*$");
+        regex = new Regex(Const.regex_numLetterSymbol);
     }
 
     // Update is called once per frame
