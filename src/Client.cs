@@ -65,10 +65,10 @@ public class Client : MonoBehaviour
                 RecvMessageByRoom(ref json);
                 break;
             case Const.Act.ACT_ACKSIGNUP:
-                ACKSginup(ref json);
+                ACKSignup(ref json);
                 break;
             case Const.Act.ACT_ACKSIGNIN:
-                ACKSginin(ref json);
+                ACKSignin(ref json);
                 break;
             case Const.Act.ACT_ADDFA:
                 AddFriendA(ref json);
@@ -89,7 +89,7 @@ public class Client : MonoBehaviour
         }
     }
 
-    private void ACKSginin(ref JsonData json)
+    private void ACKSignin(ref JsonData json)
     {
         if ((bool) json["state"])
         {
@@ -110,7 +110,7 @@ public class Client : MonoBehaviour
         }
     }
 
-    private void ACKSginup(ref JsonData json)
+    private void ACKSignup(ref JsonData json)
     {
         if ((bool) json["state"])
         {
@@ -201,7 +201,7 @@ public class Client : MonoBehaviour
         }
     }
 
-    public static void memset(byte[] target, byte[] source, int offset, int size)
+    public static void memcpy(byte[] target, byte[] source, int offset, int size)
     {
         offset = Mathf.Min(offset, target.Length - 1);
         size = Mathf.Min(size, Mathf.Min(source.Length, target.Length - offset));
@@ -219,8 +219,8 @@ public class Client : MonoBehaviour
 
         int length = System.Text.Encoding.UTF8.GetByteCount(json);
         print("write : " + length + " bytes");
-        memset(bytes, BitConverter.GetBytes(System.Net.IPAddress.HostToNetworkOrder(length)), 0, Const.HEAD_SIZE);
-        memset(bytes, System.Text.Encoding.UTF8.GetBytes(json), Const.HEAD_SIZE, length);
+        memcpy(bytes, BitConverter.GetBytes(System.Net.IPAddress.HostToNetworkOrder(length)), 0, Const.HEAD_SIZE);
+        memcpy(bytes, System.Text.Encoding.UTF8.GetBytes(json), Const.HEAD_SIZE, length);
 
         bool b = client.Write(bytes, length + Const.HEAD_SIZE);
 
